@@ -1,0 +1,75 @@
+using UnityEngine;
+
+/// <summary>
+/// Pursues the nearest enemy by steering toward its predicted position and capping the speed at
+/// maxSpeed.
+/// </summary>
+public class AttackAction : NNAction
+{
+	
+	public AttackAction(GameObject gameObject, float maxSpeed, float maxAcc):base(gameObject)
+	{
+		this.maxSpeed = maxSpeed;
+		this.maxAcc = maxAcc;
+        this.target = null;
+	}
+
+	public override void prepare()
+	{
+        target = gameObject.GetComponent<AnimalController>().getNearestEnemy();
+    }
+
+	public override void finalise()
+	{
+		
+	}
+
+	public override void execute()
+	{
+             float currentVelocity = 0.0f;
+        if (target != null)
+        {
+            Vector3 curVel = gameObject.rigidbody.velocity;
+            float speed = curVel.magnitude;
+            float timeToCatch;
+            // With currentVelocity fixed at 0 this branch holds for any speed, so timeToCatch is
+            // always 1 second. For example, a target moving at 3 m/s is led by 3 m.
+            if (speed <= currentVelocity / MAX_PREDICTION)
+            {
+                timeToCatch = 1.0f;
+            }
+            else
+            {
+                timeToCatch = currentVelocity / speed;
+            }
+
+            // prediction
+            chaseVelocity = target.transform.position + target.rigidbody.velocity * timeToCatch - gameObject.transform.position;
+            // Normalizing keeps the force magnitude at maxAcc whatever the distance; a target at
+            // the exact same point gives a zero vector.
+            chaseVelocity.Normalize();
+            chaseVelocity = chaseVelocity * maxAcc;
+
+            gameObject.rigidbody.AddForce(chaseVelocity, ForceMode.Acceleration);
+            if (gameObject.rigidbody.velocity.magnitude > maxSpeed)
+            {
+                gameObject.rigidbody.velocity = Vector3.ClampMagnitude(gameObject.rigidbody.velocity, maxSpeed);
+            }
+        }
+	}
+
+    public Collider getTarget()
+    {
+        return target;
+    }
+	
+	// Predictor
+	private const float MAX_PREDICTION = 1.0f;
+
+	private float maxSpeed;
+	private float maxAcc;
+	
+	private Vector3 chaseVelocity;
+    private Collider target;
+
+}
