@@ -102,6 +102,17 @@ public class AnimalController : MonoBehaviour
 	/// </summary>
 	public bool is_stupid 			= false;
 
+	/// <summary>
+	/// Called by the engine; a baby already initialised from its parents keeps that description.
+	/// </summary>
+	private void Start()
+	{
+		if( animal_desc == null )
+		{
+			init();
+		}
+	}
+
 	public void init() 
 	{ 
 		animal_desc = new Animal();
@@ -128,6 +139,8 @@ public class AnimalController : MonoBehaviour
 		maxWanderTime = MAX_WANDER_TIME;
 
 		closeWaypoints = new Hashtable();
+		// A baby decides before its first physics step, so its neighbours are taken here.
+		closeBoids = Physics.OverlapSphere( gameObject.transform.localPosition, HerdAction.radius );
 		
 		// Needs an object named "player" in the scene, otherwise getFear fails when it reads its
 		// position.
