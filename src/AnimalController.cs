@@ -160,9 +160,8 @@ public class AnimalController : MonoBehaviour
 			NeuralNetworkParams params_ = new NeuralNetworkParams();
 			// Same input size as the trained network, 8, with one hidden layer of 8.
 			params_.num_inputs = AnimalController.VITALITY_INDEX + AnimalController.LIBIDO_INDEX + 1;
-			// Six outputs against seven actions, so the explore slot can only be reached through
-			// the trained network.
-			params_.num_outputs = 6;
+			// One output per action, as the trained network has.
+			params_.num_outputs = EXPLORE_ACTION + 1;
 			params_.hidden_sizes = new int[1];
 			params_.hidden_sizes[0] = AnimalController.VITALITY_INDEX + AnimalController.LIBIDO_INDEX + 1;
 			stupid_network = new NeuralNetwork( 0.6f );
@@ -312,7 +311,7 @@ public class AnimalController : MonoBehaviour
 		{
 			col = new Color( ((1f - animal_desc.health)/(1f)*0.5f + 0.5f), 0.5f, 0.5f, 0.1f);
 		}
-		else if( animal_desc.hunger > animal_desc.health && animal_desc.hunger > animal_desc.thirst )
+		else if( animal_desc.hunger > 1 - animal_desc.health && animal_desc.hunger > animal_desc.thirst )
 		{
 			col = new Color( 0.5f, animal_desc.hunger/(1f)*0.5f + 0.5f, 0.5f, 0.1f);
 		}
@@ -338,9 +337,8 @@ public class AnimalController : MonoBehaviour
 	{
 		if( current_decision == ATTACK_ACTION && collision.collider == ((AttackAction)actions[ATTACK_ACTION]).getTarget() )
 		{
-			// Cancels every repeating call on this component, including the need, age and decision
-			// timers, not just attackTarget.
-			CancelInvoke();
+			// Only the attack stops; the need, age and decision timers go on.
+			CancelInvoke("attackTarget");
 		}
 	}
 
@@ -612,9 +610,7 @@ public class AnimalController : MonoBehaviour
 		effective_vitality *= (1 - animal_desc.hunger*0.2f);
 		effective_vitality *= (1 - animal_desc.thirst*0.2f);
 		
-		// Returns the age part only; the health, hunger and thirst terms above do not reach the
-		// result.
-		return age_vitality;
+		return effective_vitality;
 	}
 
 	/**

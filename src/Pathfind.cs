@@ -171,11 +171,11 @@ public class Pathfind {
 	
 	static WaypointRecord smallestElement()
 	{
-        float smallest = estimate(open[0].waypoint);
+        float smallest = open[0].estimatedTotalCost;
 		WaypointRecord s = open[0];
 		for (int i = 1; i < open.Count; i++) {
 			WaypointRecord temp = open[i];
-			float tempF = estimate(temp.waypoint);
+			float tempF = temp.estimatedTotalCost;
 			if (tempF < smallest) {
                 smallest = tempF;
                 s = temp;
