@@ -234,8 +234,12 @@ public class AnimalTests
 		AnimalController male = Scene.makeAnimal("male", new Vector3(0.5f, 0, 0));
 		Animal mother = TestWorld.startAnimal(female, 25, Animal.FEMALE_GENDER, 1);
 		Animal father = TestWorld.startAnimal(male, 25, Animal.MALE_GENDER, 1);
-		mother.genome.courage = mother.genome.timid = 1.5f;
-		father.genome.courage = father.genome.timid = 0.5f;
+		FieldInfo[] traits = typeof(GeneticCode).GetFields(BindingFlags.Public | BindingFlags.Instance);
+		foreach( FieldInfo trait in traits )
+		{
+			trait.SetValue(mother.genome, 1.5f);
+			trait.SetValue(father.genome, 0.5f);
+		}
 
 		Engine.Run(1f);
 		GameObject[] babies = Array.FindAll(GameObject.FindGameObjectsWithTag("animal"), a => a.name == "animal(Clone)");
@@ -243,11 +247,17 @@ public class AnimalTests
 		Assert.True(mother.lust < 0.2f);
 		Animal baby = babies[0].GetComponent<AnimalController>().getAnimalDesc();
 		Assert.True(baby.age < 2f);
-		foreach( float trait in new float[] { baby.genome.courage, baby.genome.timid } )
+		int inherited = 0;
+		foreach( FieldInfo trait in traits )
 		{
-			Assert.True(trait == 1.5f || trait == 0.5f || trait < GeneticCode.MAX_VARIANCE);
+			float value = (float)trait.GetValue(baby.genome);
+			if( value == 1.5f || value == 0.5f )
+			{
+				inherited++;
+			}
+			Assert.InRange(value, 0f, GeneticCode.MAX_VARIANCE);
 		}
-		Assert.True(baby.genome.courage != baby.genome.timid || baby.genome.courage == 1.5f || baby.genome.courage == 0.5f);
+		Assert.True(inherited > 0);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 // The library jobs: the neural network, its parameter and training files, and genetics.
@@ -109,24 +110,19 @@ public class NetworkTests
 	{
 		GeneticCode mother = new GeneticCode();
 		GeneticCode father = new GeneticCode();
-		foreach( System.Reflection.FieldInfo trait in typeof(GeneticCode).GetFields() )
+		FieldInfo[] traits = typeof(GeneticCode).GetFields(BindingFlags.Public | BindingFlags.Instance);
+		foreach( FieldInfo trait in traits )
 		{
-			if( !trait.IsStatic )
-			{
-				trait.SetValue(mother, 5f);
-				trait.SetValue(father, 7f);
-			}
+			trait.SetValue(mother, 5f);
+			trait.SetValue(father, 7f);
 		}
 		for( int i = 0 ; i < 50 ; i++ )
 		{
 			GeneticCode child = new GeneticCode(mother, father);
-			foreach( System.Reflection.FieldInfo trait in typeof(GeneticCode).GetFields() )
+			foreach( FieldInfo trait in traits )
 			{
-				if( !trait.IsStatic )
-				{
-					float value = (float)trait.GetValue(child);
-					Assert.True(value == 5f || value == 7f || (value >= 0 && value < GeneticCode.MAX_VARIANCE));
-				}
+				float value = (float)trait.GetValue(child);
+				Assert.True(value == 5f || value == 7f || (value >= 0 && value < GeneticCode.MAX_VARIANCE));
 			}
 		}
 		Animal baby = new Animal(new Animal(), new Animal());

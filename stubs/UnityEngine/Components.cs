@@ -13,7 +13,7 @@ namespace UnityEngine
 
         public Bounds bounds
         {
-            get { return new Bounds(transform.position, new Vector3(2, 2, 2) * extent); }
+            get { return new Bounds { center = transform.position }; }
         }
 
         // Hits the surface of the collider from outside, within maxDistance.

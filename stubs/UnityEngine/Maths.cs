@@ -89,9 +89,6 @@ namespace UnityEngine
     public struct Bounds
     {
         public Vector3 center;
-        public Vector3 extents;
-
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size / 2; }
     }
 
     public struct Ray

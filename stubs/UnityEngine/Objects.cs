@@ -51,11 +51,6 @@ namespace UnityEngine
             Engine.destroyLater((GameObject)obj, t);
         }
 
-        public static void Destroy(Object obj)
-        {
-            Destroy(obj, 0);
-        }
-
         // A destroyed object compares equal to null, as in the engine.
         public static bool operator ==(Object a, Object b)
         {
@@ -87,8 +82,6 @@ namespace UnityEngine
             AddComponent<Transform>();
             Engine.scene.Add(this);
         }
-
-        public GameObject() : this("New Game Object") { }
 
         public Transform transform { get { return (Transform)components[0]; } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
