@@ -78,6 +78,29 @@ public class NetworkTests
 		Assert.True(right >= data.inputs.Length * 95 / 100, right + " of " + data.inputs.Length);
 	}
 
+	// An animal that knows no food source (distance 1) must never choose to eat, nor to drink
+	// with no water source known: the actions would have nowhere to go.
+	[Fact]
+	public void shippedNetworkNeverSeeksAnUnknownSource()
+	{
+		NeuralNetwork network = new NeuralNetwork();
+		network.buildNetwork(NetworkParams.loadParamsFile("./Assets/Scripts/NeuralNetwork/Trained_Networks/Animal_NeuralNetwork.ann"));
+		Random random = new Random(1);
+		for( int i = 0 ; i < 5000 ; i++ )
+		{
+			float[] inputs = new float[AnimalController.LIBIDO_INDEX + 1];
+			for( int j = 0 ; j < inputs.Length ; j++ )
+			{
+				inputs[j] = (float)random.NextDouble();
+			}
+			int unknown = i % 2 == 0 ? AnimalController.DIST_FOOD_INDEX : AnimalController.DIST_WATER_INDEX;
+			inputs[unknown] = 1.0f;
+			int action = network.decideAction(inputs);
+			Assert.True(action != 1 || unknown != AnimalController.DIST_FOOD_INDEX, string.Join(",", inputs));
+			Assert.True(action != 2 || unknown != AnimalController.DIST_WATER_INDEX, string.Join(",", inputs));
+		}
+	}
+
 	[Fact]
 	public void savedNetworkLoadsAndAnswersTheSame()
 	{
