@@ -152,23 +152,22 @@ public class WorldTests
 		fsm.addTransition("Follow", "Idle", "doIdle");
 		fsm.setInitialState("Follow");
 		CurrentWorldState world = new CurrentWorldState();
-
-		for( int i = 0 ; i < 300 ; i++ )
+		System.Action<int> tick = steps =>
 		{
-			Engine.Step();
-			world.setCurrentWorldState(Physics.OverlapSphere(boid.transform.position, FlockAction.radius));
-			fsm.processTick(world);
-		}
+			for( int i = 0 ; i < steps ; i++ )
+			{
+				Engine.Step();
+				world.setCurrentWorldState(Physics.OverlapSphere(boid.transform.position, FlockAction.radius));
+				fsm.processTick(world);
+			}
+		};
+
+		tick(300);
 		Assert.Equal("Follow", fsm.getCurrentStateName());
 		Assert.True(TestWorld.distance(boid.transform, player.transform) < 3.5f);
 
 		player.transform.position = new Vector3(50, 0, 0);
-		for( int i = 0 ; i < 50 ; i++ )
-		{
-			Engine.Step();
-			world.setCurrentWorldState(Physics.OverlapSphere(boid.transform.position, FlockAction.radius));
-			fsm.processTick(world);
-		}
+		tick(50);
 		Assert.Equal("Idle", fsm.getCurrentStateName());
 	}
 

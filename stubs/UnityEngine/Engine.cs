@@ -19,6 +19,7 @@ namespace UnityEngine
             public bool cancelled;
         }
 
+        // Live objects only: a destroyed object leaves it, and assets are never in it.
         internal static List<GameObject> scene = new List<GameObject>();
         internal static double time;
         private static List<Invoke> invokes = new List<Invoke>();
@@ -52,7 +53,7 @@ namespace UnityEngine
             foreach (GameObject gameObject in scene.ToArray())
             {
                 Rigidbody body = gameObject.rigidbody;
-                if (!gameObject.destroyed && (object)body != null)
+                if ((object)body != null)
                 {
                     body.velocity *= Math.Max(0, 1 - body.drag * fixedDeltaTime);
                     gameObject.transform.position += body.velocity * fixedDeltaTime;
@@ -84,22 +85,16 @@ namespace UnityEngine
         // A click on the object, as the mouse would give.
         public static void Click(GameObject gameObject)
         {
-            foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
-            {
-                send(behaviour, "OnMouseDown", null);
-            }
+            gameObject.transform.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
         }
 
         internal static IEnumerable<Collider> colliders()
         {
             foreach (GameObject gameObject in scene.ToArray())
             {
-                if (!gameObject.destroyed)
+                foreach (Collider collider in gameObject.GetComponents<Collider>())
                 {
-                    foreach (Collider collider in gameObject.GetComponents<Collider>())
-                    {
-                        yield return collider;
-                    }
+                    yield return collider;
                 }
             }
         }

@@ -146,17 +146,17 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            return Engine.scene.Find(o => !o.destroyed && o.name == name);
+            return Engine.scene.Find(o => o.name == name);
         }
 
         public static GameObject FindWithTag(string tag)
         {
-            return Engine.scene.Find(o => !o.destroyed && o.tag == tag);
+            return Engine.scene.Find(o => o.tag == tag);
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
-            return Engine.scene.FindAll(o => !o.destroyed && o.tag == tag).ToArray();
+            return Engine.scene.FindAll(o => o.tag == tag).ToArray();
         }
     }
 
