@@ -1005,9 +1005,10 @@ public class AnimalController : MonoBehaviour
 		current_decision = network.defuzzNetworkOutput( outputs );		
 
 		// prepare runs only when the action changes, so a repeated choice keeps the action's
-		// current state.
+		// current state. A change ends any attack; a new one hits only on a new contact.
 		if( current_decision != prev_decision )
 		{
+			CancelInvoke("attackTarget");
 			actions[current_decision].prepare();
 		}
 	}

@@ -8,7 +8,7 @@ using Xunit;
 public class AnimalTests
 {
 	// The network's outputs, in the order of makeDecision's comment.
-	private const int HERD = 0, FLEE = 3, EXPLORE = 6;
+	private const int HERD = 0, FLEE = 3, ATTACK = 4, EXPLORE = 6;
 
 	[Fact]
 	public void startGivesDescriptionAndTimers()
@@ -204,6 +204,8 @@ public class AnimalTests
 	public void attackDamagesTheTouchedTargetEveryHalfSecond()
 	{
 		AnimalController[] pair = attackAfterFirstHit();
+		// Held on attack: a changed decision would end it.
+		pair[0].CancelInvoke("makeDecision");
 		Engine.Run(0.48f);
 		Assert.Equal(0.9f, pair[1].getAnimalDesc().health, 3);
 		Engine.Run(0.04f);
@@ -222,6 +224,26 @@ public class AnimalTests
 
 		Engine.Run(4f);
 		Assert.True(pair[0].getAnimalDesc().hunger > hunger);
+		Assert.True(pair[1].getAnimalDesc().health >= health);
+	}
+
+	// Without aggression the attacker decides otherwise; after that the former target, once
+	// apart, takes no more hits.
+	[Fact]
+	public void changedDecisionStopsTheAttack()
+	{
+		AnimalController[] pair = attackAfterFirstHit();
+		pair[0].getAnimalDesc().genome.aggression = 0f;
+		for( int i = 0 ; i < 500 && TestWorld.decision(pair[0]) == ATTACK ; i++ )
+		{
+			Engine.Step();
+		}
+		Assert.NotEqual(ATTACK, TestWorld.decision(pair[0]));
+		pair[1].transform.position = new Vector3(300, 0, 0);
+		Engine.Step();
+		float health = pair[1].getAnimalDesc().health;
+
+		Engine.Run(4f);
 		Assert.True(pair[1].getAnimalDesc().health >= health);
 	}
 
