@@ -217,6 +217,8 @@ public class AnimalTests
 	public void endOfContactStopsOnlyTheAttack()
 	{
 		AnimalController[] pair = attackAfterFirstHit();
+		// Held on attack, so that only the end of contact can stop it.
+		pair[0].CancelInvoke("makeDecision");
 		pair[1].transform.position = new Vector3(300, 0, 0);
 		Engine.Step();
 		float hunger = pair[0].getAnimalDesc().hunger;
