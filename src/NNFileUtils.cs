@@ -1,4 +1,5 @@
 using System ;
+using System.Globalization ;
 
 //Helper class for managing parameter and training files
 public static class NNFileUtils
@@ -9,9 +10,9 @@ public static class NNFileUtils
 		float[] parsed = new float[count] ;
 		for( int i = 0 ; i < count ; i++ )
 		{
-			// Parses as double and then narrows to float; Double.Parse follows the current
-			// culture's number format.
-			parsed[i] = (float)Double.Parse(input[ start_index + i ]) ;
+			// Parses as double and then narrows to float, in the invariant culture that the files
+			// are written in.
+			parsed[i] = (float)Double.Parse(input[ start_index + i ], CultureInfo.InvariantCulture) ;
 		}
 		return parsed ;
 	}
@@ -27,7 +28,7 @@ public static class NNFileUtils
 		//Iteration through whatever was there
 		for( int i = 0 ; i < substrings.Length ; i++ )
 		{
-			values_array[i] = (float)Double.Parse( substrings[i] ) ;
+			values_array[i] = (float)Double.Parse( substrings[i], CultureInfo.InvariantCulture ) ;
 		}
 
 		return values_array ;

@@ -1,5 +1,6 @@
 using System ;
 using System.IO ;
+using System.Globalization ;
 
 //Parameters describing the shape and weights of the animal brain
 public struct NeuralNetworkParams
@@ -18,9 +19,9 @@ public static class NetworkParams
 		string write_line = string.Empty ;
 		for( int i = 0 ; i < float_array.Length ; i++ )
 		{
-			// Floats are written with the current culture's formatting, which must match the
-			// culture used when parsing back.
-			write_line = write_line + float_array[i] ;
+			// Floats are written in the invariant culture, in which NNFileUtils reads them back,
+			// so that a decimal comma never meets the separator.
+			write_line = write_line + float_array[i].ToString( CultureInfo.InvariantCulture ) ;
 			if( i < float_array.Length - 1 )
             {
 				write_line += ",";
@@ -95,9 +96,8 @@ public static class NetworkParams
 			// line endings.
 			string[] weight_lines = all_lines.Split( new char[] {'\n'} );
 			
-			// The last split piece is dropped on the assumption that the file ends with a newline;
-			// without one the final layer is lost.
-			int num_weight_layers = weight_lines.Length - 1 ;
+			// The empty piece after a final newline is no layer; a file without one keeps its last.
+			int num_weight_layers = weight_lines.Length - ( weight_lines[ weight_lines.Length - 1 ] == string.Empty ? 1 : 0 ) ;
 			network_params.layer_weights = new float[ num_weight_layers ][] ;
 			
 			// Read and save off each weight layer

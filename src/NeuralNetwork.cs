@@ -42,9 +42,7 @@ public class NeuralNetwork
 		{
 			if( new_weights.Length != weights.Length )
 			{
-				// Arrays of the wrong length are ignored silently, leaving the existing weights,
-				// which are all zero after construction.
-				return ;
+				throw new System.Exception("Invalid weight count for a network layer.");
 			}
 			weights = (float[])new_weights.Clone() ;
 		}
@@ -134,6 +132,9 @@ public class NeuralNetwork
 
 	private float learning_rate ;
 
+	//One generator for every network: generators made back to back would share a time seed
+	private static System.Random r = new System.Random() ;
+
 
 	//Constructors
 	public NeuralNetwork()
@@ -153,8 +154,6 @@ public class NeuralNetwork
 	{
 		float[] generated_values = new float[ length ] ;
 		// Values lie in [0,1), so all initial weights are non-negative.
-		System.Random r = new System.Random() ;
-		
 		for( int i = 0 ; i < length ; i++ ) 
 		{
 			generated_values[i] = (float)r.NextDouble() ;

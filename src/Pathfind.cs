@@ -152,7 +152,8 @@ public class Pathfind {
 		while (current.waypoint.getID() != start.getID()) {
 			path.Add(current.connection);
 			Waypoint prevWaypoint = current.connection.getFromWaypoint();
-			current = closedListContains(prevWaypoint);
+			// A waypoint reopened by a cheaper route waits in the open list.
+			current = closedListContains(prevWaypoint) ?? openListContains(prevWaypoint);
 		}
 
 		if (debug)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -101,13 +102,18 @@ public class NetworkTests
 		}
 	}
 
+	// Saved where the decimal separator is a comma, and with no newline after the last layer.
 	[Fact]
 	public void savedNetworkLoadsAndAnswersTheSame()
 	{
 		NeuralNetwork network = buildGiven();
 		string file = Path.GetTempFileName();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		network.saveNetworkToFile(file);
+		File.WriteAllText(file, File.ReadAllText(file).TrimEnd('\n'));
 		NeuralNetworkParams p = NetworkParams.loadParamsFile(file);
+		CultureInfo.CurrentCulture = culture;
 		File.Delete(file);
 		Assert.Equal(new int[] { 1 }, p.hidden_sizes);
 
@@ -126,6 +132,17 @@ public class NetworkTests
 		File.WriteAllText(file, "a,b;c\n1,2,3\n1,2\n");
 		Assert.Throws<Exception>(() => TrainingSet.trainingSetFromFile(file));
 		File.Delete(file);
+	}
+
+	[Fact]
+	public void trainingFileKeepsALastLineWithoutNewline()
+	{
+		string file = Path.GetTempFileName();
+		File.WriteAllText(file, "a,b;c\n1,2,3\n4,5,6");
+		TrainingData data = TrainingSet.trainingSetFromFile(file);
+		File.Delete(file);
+		Assert.Equal(2, data.inputs.Length);
+		Assert.Equal(new float[] { 6f }, data.outputs[1]);
 	}
 
 	[Fact]
