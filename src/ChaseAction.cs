@@ -78,13 +78,13 @@ public class ChaseAction : Action
 			// use the collider to predict its approximate position rather than using its current position
 			// the magnitude of the animal's velocity buys us the speed of the animal	
 			float speed = gameObject.rigidbody.velocity.magnitude;
+			closestDistance_temp = Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center);
 			
 			// if moving slow, then predict the far into the future the animal is
 			// by the maximum prediction time
 			float prediction;
-			// closestDistance_temp holds the distance to the last collider in the loop, not
-			// necessarily to the target. When the chaser's speed is too low to cover that distance
-			// in maxPrediction, the full second is used. Example: distance 4, speed 2 gives 1 s;
+			// When the chaser's speed is too low to cover the distance to the target in
+			// maxPrediction, the full second is used. Example: distance 4, speed 2 gives 1 s;
 			// speed 8 gives 0.5 s.
 			if( speed <= closestDistance_temp / maxPrediction )
 			{

@@ -11,7 +11,7 @@ using UnityEngine;
 public class FleeAction : Action 
 {
 	/// <summary>
-	/// Shared by prey fleeing hunters and hunters pursuing the player.
+	/// Shared by prey fleeing hunters and hunters fleeing the player.
 	/// </summary>
 	private float maxSpeed;
 	private float maxAcc;
@@ -78,6 +78,8 @@ public class FleeAction : Action
 		
 		if( target != null )
 		{
+			// The loop left the last collider's distance; the push below is judged by the target's.
+			closestDistance_temp = Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center);
 			// calculate the flee velocity by getting the vector from the colliding objects position to this.
 			fleeVelocity = gameObject.transform.position - target.transform.position;
 			fleeVelocity.Normalize();
@@ -94,13 +96,13 @@ public class FleeAction : Action
 			}
 			else 
 			{
-				// if the animal is close enought to kill off, then switch over to using force
+				// if the player is close, then switch over to using force
 				// (resulting in a sudden increase of the directed acceleration beyond the maxAcc)
 				if( closestDistance_temp < 3.0f )
 				{
 					gameObject.rigidbody.AddForce(fleeVelocity, ForceMode.Impulse);
 				}
-				// otherwise use a slow methodic step to move closer to the animal
+				// otherwise use a slow methodic step to move away from the player
 				else 
 				{
 					gameObject.rigidbody.AddForce(fleeVelocity, ForceMode.Acceleration);		

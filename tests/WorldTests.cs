@@ -101,7 +101,11 @@ public class WorldTests
 
 		GameObject player = TestWorld.reset(new Vector3(1.5f, 0, 0));
 		hunter = Scene.makeHunter(Vector3.zero);
-		Engine.Run(2f);
+		// Sensed after the player and farther off: the near player still gets the sudden push.
+		TestWorld.body("rock", new Vector3(0, 0, 5));
+		Engine.Run(0.2f);
+		Assert.True(hunter.rigidbody.velocity.magnitude > 3f);
+		Engine.Run(1.8f);
 		Assert.True(TestWorld.distance(hunter, player.transform) > 3f);
 	}
 
