@@ -51,10 +51,10 @@ public class CollisionDetection {
 		float relativeSpeed = relativeVel.magnitude;
 
 		// work out when the collider and this animal will be closest to each other
-		float timeTillCollision = (float)(Vector3.Dot(relativePos, relativeVel) / (System.Math.Sqrt(relativeSpeed)));
+		float timeTillCollision = (float)(-Vector3.Dot(relativePos, relativeVel) / (relativeSpeed * relativeSpeed));
 
 		// find out how close the two objects should get
-		float minSeperation = distance - relativeSpeed * shortestTime;
+		float minSeperation = distance - relativeSpeed * timeTillCollision;
 		// Pairs expected to stay more than 1.1 units apart are ignored.
 		if( minSeperation > 1.1f ) 
 		{

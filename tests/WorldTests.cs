@@ -109,6 +109,26 @@ public class WorldTests
 		Assert.True(TestWorld.distance(hunter, player.transform) > 3f);
 	}
 
+	// One animal passes wide, one moves away, one comes straight on: only the last is avoided.
+	[Fact]
+	public void collisionAvoidanceTurnsFromAnAnimalOnCourseToHit()
+	{
+		TestWorld.reset(TestWorld.FAR);
+		GameObject self = TestWorld.body("hunter", Vector3.zero);
+		GameObject passing = TestWorld.body("animal", new Vector3(3, 0, 3));
+		GameObject leaving = TestWorld.body("animal", new Vector3(-2, 0, 0));
+		GameObject coming = TestWorld.body("animal", new Vector3(3, 0, 0));
+		passing.rigidbody.velocity = leaving.rigidbody.velocity = coming.rigidbody.velocity = new Vector3(-2, 0, 0);
+		CurrentWorldState world = new CurrentWorldState();
+		CollisionDetection detection = new CollisionDetection(world, self);
+		detection.detectTarget(passing.collider, TestWorld.distance(self.transform, passing.transform));
+		detection.detectTarget(leaving.collider, 2f);
+		Assert.Equal(0f, detection.calcAvoidance(4f).magnitude);
+		detection.detectTarget(coming.collider, 3f);
+		Assert.Equal(new Vector3(-4, 0, 0).ToString(), detection.calcAvoidance(4f).ToString());
+		Assert.Same(coming.collider, world.target);
+	}
+
 	private class Recorder : Action
 	{
 		private string name;
