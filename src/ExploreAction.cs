@@ -115,7 +115,7 @@ public class ExploreAction : NNAction
 				{
 				   // The clamp sets velocity along the chosen wander direction at maxSpeed,
 				   // dropping any sideways drift.
-				   gameObject.rigidbody.velocity = Vector3.ClampMagnitude(wanderVelocity, maxSpeed) ;
+				   gameObject.rigidbody.velocity = wanderVelocity.normalized * maxSpeed ;
 				}
 				//Starting to slow down?
 				if(Time.fixedTime - startTime >= wanderTime)

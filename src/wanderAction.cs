@@ -91,7 +91,7 @@ public class WanderAction : Action
 				{
 					// Velocity is set directly rather than by force, so cruising ignores any
 					// avoidance force added on the previous tick.
-					gameObject.rigidbody.velocity = Vector3.ClampMagnitude(wanderVelocity,maxSpeed);
+					gameObject.rigidbody.velocity = wanderVelocity.normalized * maxSpeed;
 					break;
 				}	
 			case 1:					

@@ -165,19 +165,22 @@ public class AnimalTests
 	public void exploresByIdlingMovingAndBraking()
 	{
 		AnimalController animal = TestWorld.lone(TestWorld.FAR);
+		// Without drag it reaches its top speed, which it then holds.
+		animal.rigidbody.drag = 0;
 		Engine.Run(0.52f);
 		Assert.Equal(EXPLORE, TestWorld.decision(animal));
 
-		float top = 0;
-		bool braked = false;
-		for( int i = 0 ; i < 1200 && !(braked && animal.rigidbody.velocity.magnitude == 0) ; i++ )
+		float top = 0, last = 0;
+		bool braked = false, dropped = false;
+		for( int i = 0 ; i < 3000 && !(braked && top > 2.99f && animal.rigidbody.velocity.magnitude == 0) ; i++ )
 		{
 			Engine.Step();
 			float speed = animal.rigidbody.velocity.magnitude;
 			braked |= top > 1f && speed < 0.1f;
-			top = Math.Max(top, speed);
+			dropped |= last - speed > 0.5f;
+			top = Math.Max(top, last = speed);
 		}
-		Assert.True(top > 1f && braked);
+		Assert.True(top > 2.99f && braked && !dropped);
 		Assert.Equal(0f, animal.rigidbody.velocity.magnitude);
 	}
 
