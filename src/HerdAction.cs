@@ -196,7 +196,8 @@ public class HerdAction : NNAction
 		}
 		
 		//Rule values after considering neighbour aspects
-		flockCenter = -1 * ( gameObject.transform.position - (flockMemberCount <= 1 ? flockCenter : flockCenter / flockMemberCount) ) ;
+		//With no members there is no centre to steer to
+		flockCenter = -1 * ( gameObject.transform.position - (flockMemberCount <= 0 ? gameObject.transform.position : flockCenter / flockMemberCount) ) ;
 		flockVelocity = followmateCount <= 0 ? flockVelocity : flockVelocity / followmateCount ;
 		flockSeparation = tooCloseCount <= 0 ? flockSeparation : flockSeparation / tooCloseCount ;
 

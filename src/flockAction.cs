@@ -165,8 +165,8 @@ public class FlockAction : Action {
 
         }
 
-        // get average for final coord / distance
-        flockCenter = (-1f) * (gameObject.transform.position - ((count > 1) ? flockCenter / count : flockCenter));
+        // get average for final coord / distance; with no members there is no centre to steer to
+        flockCenter = (-1f) * (gameObject.transform.position - ((count > 0) ? flockCenter / count : gameObject.transform.position));
         flockVelocity = (closeCount > 0) ? flockVelocity / closeCount : flockVelocity;
         // Each separation term points away from a neighbour and is averaged, not scaled by inverse
         // distance. For example, neighbours 1 m and 2 m away on the same side give an average

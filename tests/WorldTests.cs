@@ -195,6 +195,23 @@ public class WorldTests
 		Assert.Equal("Idle", fsm.getCurrentStateName());
 	}
 
+	// A world of animals only, with none near: nothing pulls the boid toward the origin.
+	[Fact]
+	public void flockActionWithNoNeighbourHasNoCohesion()
+	{
+		TestWorld.reset(new Vector3(24, 0, 0));
+		GameObject boid = TestWorld.body("animal", new Vector3(20, 0, 0));
+		FSMachine fsm = new FSMachine();
+		fsm.addState("Follow", new FlockAction(boid, FlockAction.radius));
+		fsm.setInitialState("Follow");
+		for( int i = 0 ; i < 50 ; i++ )
+		{
+			Engine.Step();
+			fsm.processTick(new CurrentWorldState(Physics.OverlapSphere(boid.transform.position, FlockAction.radius, 1 << Scene.ANIMAL_LAYER)));
+		}
+		Assert.True(TestWorld.distance(boid.transform, GameObject.Find("player").transform) < 4.5f);
+	}
+
 	[Fact]
 	public void worldSnapshotKeepsAnimalsAndPlayerWithinTheRadius()
 	{
