@@ -63,10 +63,12 @@ public class NNFleeAction : NNAction
 			{
 				gameObject.rigidbody.velocity = Vector3.ClampMagnitude(gameObject.rigidbody.velocity, maxSpeed);
 			}
+		}else if(gameObject.rigidbody.velocity.magnitude < 0.1f)
+		{
+			 // Nearly stopped: a full braking step would overshoot zero, so stop outright.
+			 gameObject.rigidbody.velocity = Vector3.zero;
 		}else
 		{
-			 // With no enemy, braking is applied every tick even once stopped, since the
-			 // normalised zero vector adds nothing.
 			 Vector3 stopVelocity = (Vector3.zero - gameObject.rigidbody.velocity).normalized * maxAcc;
 			 gameObject.rigidbody.AddForce(stopVelocity, ForceMode.Acceleration);
 		}

@@ -32,8 +32,9 @@ public class AttackAction : NNAction
             Vector3 curVel = gameObject.rigidbody.velocity;
             float speed = curVel.magnitude;
             float timeToCatch;
-            // With currentVelocity fixed at 0 this branch holds for any speed, so timeToCatch is
-            // always 1 second. For example, a target moving at 3 m/s is led by 3 m.
+            // currentVelocity is set to the distance to the target: an attacker too slow to cover it
+            // within MAX_PREDICTION leads the target by a second, a faster one by its time to reach it.
+            currentVelocity = Vector3.Distance(gameObject.transform.position, target.transform.position);
             if (speed <= currentVelocity / MAX_PREDICTION)
             {
                 timeToCatch = 1.0f;
