@@ -706,10 +706,10 @@ public class AnimalController : MonoBehaviour
 	{
 		// Relies on dist_nearest_pred set by sortNearbyAnimals in the same assessWorld call.
 		float player_dist	= Vector3.Distance(player.transform.position, transform.position);
-		float fear_dist		= player_dist/animal_desc.sight_range;
+		float fear_dist		= (animal_desc.sight_range - player_dist)/animal_desc.sight_range;
 
-		// Grows with the player's distance and shrinks with herd size: at one sight range with 3
-		// herd mates and dependence 1, 1/4 = 0.25.
+		// Grows as the player comes near and shrinks with herd size: at half the sight range with
+		// 3 herd mates and dependence 1, 0.5/4 = 0.125; none beyond the sight range.
 		float safety_in_numbers = Mathf.Clamp01(fear_dist/(num_nearby_herd + 1)
 					* animal_desc.genome.herd_dependence);
 		

@@ -79,9 +79,13 @@ public class AnimalTests
 	{
 		AnimalController animal = TestWorld.lone(TestWorld.FAR);
 		Engine.Run(0.5f);
-		Assert.Equal(0.5f, animal.getAnimalDesc().fear_level, 3);
+		Assert.Equal(0f, animal.getAnimalDesc().fear_level, 3);
 		Assert.Equal(EXPLORE, TestWorld.decision(animal));
 
+		// The player coming near raises the fear, a hunter more.
+		GameObject.Find("player").transform.position = new Vector3(4, 0, 0);
+		Engine.Run(0.5f);
+		Assert.InRange(animal.getAnimalDesc().fear_level, 0.3f, 0.5f);
 		TestWorld.body("hunter", new Vector3(2, 0, 0));
 		Engine.Run(0.5f);
 		Assert.True(animal.getAnimalDesc().fear_level > 0.8f);
