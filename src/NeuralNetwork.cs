@@ -299,8 +299,9 @@ public class NeuralNetwork
 				float higher_level_error = 0.0f ;
 				for( int j = 0 ; j < curr_layer_neurons ; j++ )
 				{
-					// Reads weights of the layer above after they were already updated this pass.
-					higher_level_error += curr_layer.getIncomingWeight( j, i) * curr_layer.getNeuronError( j ) ;
+					// The layer above was already adjusted this pass by rate * error * this neuron's
+					// value, which is taken off again to use the weight that the error came through.
+					higher_level_error += ( curr_layer.getIncomingWeight( j, i) - learning_rate * curr_layer.getNeuronError( j ) * neuron_values[i] ) * curr_layer.getNeuronError( j ) ;
 				}
 
 				float error = neuron_values[i] * ( 1.0f - neuron_values[i] ) * higher_level_error ;
