@@ -26,22 +26,21 @@ public class AttackAction : NNAction
 
 	public override void execute()
 	{
-             float currentVelocity = 0.0f;
+             float distance = 0.0f;
         if (target != null)
         {
-            Vector3 curVel = gameObject.rigidbody.velocity;
-            float speed = curVel.magnitude;
+            float speed = gameObject.rigidbody.velocity.magnitude;
             float timeToCatch;
-            // currentVelocity is set to the distance to the target: an attacker too slow to cover it
-            // within MAX_PREDICTION leads the target by a second, a faster one by its time to reach it.
-            currentVelocity = Vector3.Distance(gameObject.transform.position, target.transform.position);
-            if (speed <= currentVelocity / MAX_PREDICTION)
+            // An attacker too slow to cover the distance within MAX_PREDICTION leads the target by a
+            // second, a faster one by its time to reach it.
+            distance = Vector3.Distance(gameObject.transform.position, target.transform.position);
+            if (speed <= distance / MAX_PREDICTION)
             {
                 timeToCatch = 1.0f;
             }
             else
             {
-                timeToCatch = currentVelocity / speed;
+                timeToCatch = distance / speed;
             }
 
             // prediction

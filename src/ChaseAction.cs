@@ -42,16 +42,16 @@ public class ChaseAction : Action
 	{
 		// Picks the closest animal every step, so the target can switch between frames.
 		target = null;
-		float closestDistance_temp = 0.0f;
+		float distance = 0.0f;
 		
 		// loop though all the nearby colliders to see if there is a nice tasty animal nearby
 		foreach( Collider col in curWorld.getNearbyColliders())
 		{
 			Bounds bounds = this.gameObject.collider.bounds;
-			closestDistance_temp = Vector3.Distance(bounds.center, col.bounds.center);
+			distance = Vector3.Distance(bounds.center, col.bounds.center);
 			
 			// if the player is close, then run away!
-			if( col.gameObject.tag == "Player" && closestDistance_temp <= 2.0f )
+			if( col.gameObject.tag == "Player" && distance <= 2.0f )
 			{
 				curWorld.target = col;
 				fsm.sendEvent("doFlee");
@@ -65,7 +65,7 @@ public class ChaseAction : Action
 				{
 					target = col;
 				}
-				else if( closestDistance_temp < Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center))
+				else if( distance < Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center))
 				{
 					target = col;
 				}
@@ -78,7 +78,7 @@ public class ChaseAction : Action
 			// use the collider to predict its approximate position rather than using its current position
 			// the magnitude of the animal's velocity buys us the speed of the animal	
 			float speed = gameObject.rigidbody.velocity.magnitude;
-			closestDistance_temp = Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center);
+			distance = Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center);
 			
 			// if moving slow, then predict the far into the future the animal is
 			// by the maximum prediction time
@@ -86,14 +86,14 @@ public class ChaseAction : Action
 			// When the chaser's speed is too low to cover the distance to the target in
 			// maxPrediction, the full second is used. Example: distance 4, speed 2 gives 1 s;
 			// speed 8 gives 0.5 s.
-			if( speed <= closestDistance_temp / maxPrediction )
+			if( speed <= distance / maxPrediction )
 			{
 				prediction = maxPrediction;
 			}
 			// otherwise if going faster, then don't go into the future as far
 			else
 			{
-				prediction = closestDistance_temp / speed;
+				prediction = distance / speed;
 			}
 			
 			// head for the predicted position of the target

@@ -42,7 +42,7 @@ public class FleeAction : Action
 	public override void execute(CurrentWorldState curWorld, FSMachine fsm) 
 	{
 		target = null;
-		float closestDistance_temp = 2.0f;
+		float distance = 2.0f;
 		// Made fresh each step so its best-candidate state starts empty.
 		CollisionDetection collDetect = new CollisionDetection(curWorld, gameObject);
 		
@@ -50,10 +50,10 @@ public class FleeAction : Action
 		foreach( Collider col in curWorld.getNearbyColliders() )
 		{
 			Bounds bounds = this.gameObject.collider.bounds;
-			closestDistance_temp = Vector3.Distance(bounds.center, col.bounds.center);
+			distance = Vector3.Distance(bounds.center, col.bounds.center);
 			
 			// Colliders past 6 units count neither as threats nor for avoidance.
-			if( closestDistance_temp > 6f ) { continue; }
+			if( distance > 6f ) { continue; }
 			
 			// if there is a predator or you're a predator, then potentially set to be fleed/killed
 			if( (gameObject.tag == "animal" && col.gameObject.tag == "hunter") || 
@@ -63,7 +63,7 @@ public class FleeAction : Action
 				{
 					target = col;
 				}
-				else if( closestDistance_temp < Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center))
+				else if( distance < Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center))
 				{
 					target = col;
 				}
@@ -72,14 +72,14 @@ public class FleeAction : Action
 			// detect if an collider needs avoiding for collision avoidance
 			if( collisionDetection )
 			{
-				collDetect.detectTarget(col, closestDistance_temp);
+				collDetect.detectTarget(col, distance);
 			}
 		}
 		
 		if( target != null )
 		{
 			// The loop left the last collider's distance; the push below is judged by the target's.
-			closestDistance_temp = Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center);
+			distance = Vector3.Distance(gameObject.collider.bounds.center, target.collider.bounds.center);
 			// calculate the flee velocity by getting the vector from the colliding objects position to this.
 			fleeVelocity = gameObject.transform.position - target.transform.position;
 			fleeVelocity.Normalize();
@@ -98,7 +98,7 @@ public class FleeAction : Action
 			{
 				// if the player is close, then switch over to using force
 				// (resulting in a sudden increase of the directed acceleration beyond the maxAcc)
-				if( closestDistance_temp < 3.0f )
+				if( distance < 3.0f )
 				{
 					gameObject.rigidbody.AddForce(fleeVelocity, ForceMode.Impulse);
 				}

@@ -19,7 +19,6 @@ public class FlockAction : Action {
     public FlockAction(GameObject gameObject, float radius)
         : base(gameObject)
     {
-        this.gameObject = gameObject;
         this.speed = 1f;
     }
 
@@ -184,32 +183,32 @@ public class FlockAction : Action {
     private Vector3 steer()
     {
 
-        Vector3 v1 = flockCenter;
+        Vector3 cohesionVector = flockCenter;
         if (debugging)
         {
             Debug.Log("flockcenter: " + flockCenter + " localpos " + gameObject.transform.position);
         }
 
-        Vector3 v2 = flockVelocity - gameObject.rigidbody.velocity;
+        Vector3 alignVector = flockVelocity - gameObject.rigidbody.velocity;
 
-        Vector3 v3 = flockSeparation;
+        Vector3 separationVector = flockSeparation;
 
         // Each axis carries random jitter in [-1, 1], including y.
-        Vector3 randomize = new Vector3((UnityEngine.Random.value * 2) - 1, (UnityEngine.Random.value * 2) - 1, (UnityEngine.Random.value * 2) - 1);
+        Vector3 noiseVector = new Vector3((UnityEngine.Random.value * 2) - 1, (UnityEngine.Random.value * 2) - 1, (UnityEngine.Random.value * 2) - 1);
 
-        Vector3 playerLocation;
+        Vector3 targetVector;
         if (playerObject != null)
         {
             // Points from this animal toward the player; it stays zero when the player is out of
             // range.
-            playerLocation = (playerObject.bounds.center - gameObject.transform.position);
+            targetVector = (playerObject.bounds.center - gameObject.transform.position);
         }
         else
         {
-            playerLocation = Vector3.zero;
+            targetVector = Vector3.zero;
         }
-        Vector3 v = (cohesionWeight * v1) + (alignWeight * v2) + (separationWeight * v3) + (myTargetWeight*playerLocation) + randomize;
-        return v;
+        Vector3 steerVector = (cohesionWeight * cohesionVector) + (alignWeight * alignVector) + (separationWeight * separationVector) + (myTargetWeight*targetVector) + noiseVector;
+        return steerVector;
 
     }
 
@@ -253,18 +252,18 @@ public class FlockAction : Action {
 
     private bool randomLeaveFlock()
     {
-        float distanceFromFlock;
-        float probabilityOfStay = 2.0f;
+        float distanceFromPlayer;
+        float probabilityOfLeaving = 2.0f;
         if (playerObject == null)
         {
             return true;
         }
         // Mixing bounds.center with collider.bounds.center gives the same point here, because
         // playerObject is itself a collider.
-        distanceFromFlock = Vector3.Distance(gameObject.collider.bounds.center, playerObject.collider.bounds.center);
+        distanceFromPlayer = Vector3.Distance(gameObject.collider.bounds.center, playerObject.collider.bounds.center);
         // Range(0, 100) on ints yields 0 to 99, so below 2 means roughly a 2% chance per check,
         // and only once the player is more than 5 m away.
-        if (distanceFromFlock > (followRadius * 0.5f) && UnityEngine.Random.Range(0, 100) < probabilityOfStay)
+        if (distanceFromPlayer > (followRadius * 0.5f) && UnityEngine.Random.Range(0, 100) < probabilityOfLeaving)
         {
             if (debugging) Debug.Log("BREAKOUT!");
             return true;

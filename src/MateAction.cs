@@ -43,7 +43,7 @@ public class MateAction : NNAction
     		return ;
     	}
     	//Close enough speed approximation assuming the animal turns fast (Not the case)
-   		float prediction = 0.0f;
+   		float distance = 0.0f;
 
 		AnimalController chaser = gameObject.GetComponent<AnimalController>();
 		Animal chaserDesc = chaser.getAnimalDesc();
@@ -67,20 +67,19 @@ public class MateAction : NNAction
        	//Predict the relative position upon arrival
    		if(target!=null)
    		{
-   			float distance ;
+   			float prediction ;
    			
-   			Vector3 relativeVelocity = gameObject.rigidbody.velocity ;
-   			float speed = relativeVelocity.magnitude ;
+   			float speed = gameObject.rigidbody.velocity.magnitude ;
 
-   			if( speed <= prediction / MAX_PREDICTION )
+   			if( speed <= distance / MAX_PREDICTION )
    			{
-   				distance = MAX_PREDICTION ;
+   				prediction = MAX_PREDICTION ;
    			} else
    			{
-   				distance = prediction / speed ;
+   				prediction = distance / speed ;
    			}
 
-   			chaseVelocity = target.transform.position + target.rigidbody.velocity * distance - gameObject.transform.position ;
+   			chaseVelocity = target.transform.position + target.rigidbody.velocity * prediction - gameObject.transform.position ;
    			chaseVelocity.Normalize();
    			chaseVelocity *= maxAcc;
 	   		
