@@ -44,7 +44,7 @@ public class Animal
     {
         genome = new GeneticCode();
         resetStartValues();
-        age = (float)rand.NextDouble() * 33.333333333333f;
+        age = (float)rand.NextDouble() * (MAX_AGE / 3);
     }
 
     /// <summary>

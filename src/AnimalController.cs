@@ -174,7 +174,7 @@ public class AnimalController : MonoBehaviour
 
 		// Array slots must line up with the action constants above, since FixedUpdate indexes it
 		// by current_decision.
-		actions = new NNAction[7];
+		actions = new NNAction[action_name.Length];
 		actions[HERD_ACTION] 	= new HerdAction(gameObject);
 		actions[EAT_ACTION] 	= new EatAction(gameObject, maxSpeed, maxAcc);
 		actions[DRINK_ACTION] 	= new DrinkAction(gameObject, maxSpeed, maxAcc);
@@ -309,15 +309,15 @@ public class AnimalController : MonoBehaviour
 		// green 0.8.
 		if( (1 - animal_desc.health > animal_desc.hunger) && (1 - animal_desc.health > animal_desc.thirst))
 		{
-			col = new Color( ((1f - animal_desc.health)/(1f)*0.5f + 0.5f), 0.5f, 0.5f, 0.1f);
+			col = new Color( ((1f - animal_desc.health)*0.5f + 0.5f), 0.5f, 0.5f, 0.1f);
 		}
 		else if( animal_desc.hunger > 1 - animal_desc.health && animal_desc.hunger > animal_desc.thirst )
 		{
-			col = new Color( 0.5f, animal_desc.hunger/(1f)*0.5f + 0.5f, 0.5f, 0.1f);
+			col = new Color( 0.5f, animal_desc.hunger*0.5f + 0.5f, 0.5f, 0.1f);
 		}
 		else
 		{
-			col = new Color(0.5f, 0.5f, animal_desc.thirst/(1f)*0.5f + 0.5f, 0.1f);
+			col = new Color(0.5f, 0.5f, animal_desc.thirst*0.5f + 0.5f, 0.1f);
 		}
 		
 		renderer.material.SetColor( "_MyLightColor0", col );
@@ -464,7 +464,7 @@ public class AnimalController : MonoBehaviour
 		// Age rises 0.5 every 2 s, so the animal reaches 100 and dies after about 400 s.
 		animal_desc.age += 0.5f;
 
-		if(animal_desc.age >= 100.0f)
+		if(animal_desc.age >= Animal.MAX_AGE)
 		{
 			kill();
 		}
@@ -476,7 +476,7 @@ public class AnimalController : MonoBehaviour
 				kill();
 			}
 		} 
-		else if(animal_desc.age > 12.5f)
+		else if(animal_desc.age > Animal.MATURITY)
 		{
         	renderer.material.mainTexture = (Texture2D)Resources.Load(
 				"Textures/fur1",typeof(Texture2D));
@@ -486,7 +486,7 @@ public class AnimalController : MonoBehaviour
 		else
 		{
 			// Linear growth while young: age 6.25 gives 0.25 + 0.25 = 0.5.
-			float scale = animal_desc.age/12.5f * 0.5f;
+			float scale = animal_desc.age/Animal.MATURITY * 0.5f;
 			scale += 0.25f;
 			
 			gameObject.transform.localScale = new Vector3(scale,scale,scale);
@@ -543,9 +543,9 @@ public class AnimalController : MonoBehaviour
 	private void heal()
 	{
 		animal_desc.health += 0.01f;
-		if(animal_desc.health > 1)
+		if(animal_desc.health > Animal.MAX_HEALTH)
 		{
-			animal_desc.health = 1;
+			animal_desc.health = Animal.MAX_HEALTH;
 		}
 	}
 
@@ -604,7 +604,7 @@ public class AnimalController : MonoBehaviour
 	private float getVitality()
 	{
 		// Age 25 gives the peak of 1.0; ages 0 and 100 give 0.
-		float age_vitality = calculateFalloff(animal_desc.age, 100.0f, 20);
+		float age_vitality = calculateFalloff(animal_desc.age, Animal.MAX_AGE, Animal.AGE_RATE);
 		
 		float effective_vitality = (age_vitality) * animal_desc.health;
 		effective_vitality *= (1 - animal_desc.hunger*0.2f);
@@ -750,7 +750,7 @@ public class AnimalController : MonoBehaviour
 	private float getAggression(float libido_level, float fear_level, int num_nearby_same_sex)
 	{
 		// Young animals are scaled down linearly until age 12.5.
-		float age_factor = animal_desc.age < 12.5f ? animal_desc.age/12.5f : 1;
+		float age_factor = animal_desc.age < Animal.MATURITY ? animal_desc.age/Animal.MATURITY : 1;
 		// Gender 0 is ten times as aggressive as the other.
 		float gender_factor = (animal_desc.gender == 0) ? 1.0f : 0.1f;
 		
@@ -789,14 +789,14 @@ public class AnimalController : MonoBehaviour
 	{
 		// Past 12.5 the age is rescaled so that age 25.4 maps to about 25, the peak of the falloff
 		// curve.
-		float age_factor = (animal_desc.age < 12.5f) ? animal_desc.age/12.5f : (animal_desc.age-11.5f)*1.8f;
+		float age_factor = (animal_desc.age < Animal.MATURITY) ? animal_desc.age/Animal.MATURITY : (animal_desc.age-11.5f)*1.8f;
 
-		float age_libido = calculateFalloff(age_factor, 100.0f, 20)*0.5f;
+		float age_libido = calculateFalloff(age_factor, Animal.MAX_AGE, Animal.AGE_RATE)*0.5f;
 
 		float distance_libido = 0.0f;
 		
 		// Nearby mates raise libido only after age 12.5.
-		if(animal_desc.age > 12.5f && num_nearby_mates > 0)
+		if(animal_desc.age > Animal.MATURITY && num_nearby_mates > 0)
 		{
 			distance_libido = ((animal_desc.sight_range - dist_nearest_mate) // relative distance
 					/ (animal_desc.sight_range)) 
