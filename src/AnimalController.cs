@@ -258,15 +258,15 @@ public class AnimalController : MonoBehaviour
 		// one in range.
 		if(closeWaypoints.Count == 0 && !justCreateWP)
 		{
-			GameObject wp_obiect = Instantiate(Resources.Load("Prefabs/waypoint"), transform.position, Quaternion.identity) as GameObject;
+			GameObject wp_object = Instantiate(Resources.Load("Prefabs/waypoint"), transform.position, Quaternion.identity) as GameObject;
 			
 			justCreateWP = true;
 			// A waypoint dropped while eating or drinking is registered as a food or water source
 			// at this spot.
 			if(isEating)
-				WorldInfo.addFoodSource(wp_obiect.GetComponent<Waypoint>());
+				WorldInfo.addFoodSource(wp_object.GetComponent<Waypoint>());
 			if(isDrinking)
-				WorldInfo.addWaterSource(wp_obiect.GetComponent<Waypoint>());
+				WorldInfo.addWaterSource(wp_object.GetComponent<Waypoint>());
 		}
 		
 		if(drawPath)
@@ -913,16 +913,16 @@ public class AnimalController : MonoBehaviour
 				{
 					// Every collider tagged "animal" on this layer needs an AnimalController or
 					// this throws.
-					AnimalController wc 	= col.GetComponent<AnimalController>();
-					Animal thisAnimalDesc 	= wc.getAnimalDesc();
+					AnimalController other_controller 	= col.GetComponent<AnimalController>();
+					Animal other_desc 	= other_controller.getAnimalDesc();
 					
-					if(!thisAnimalDesc.alive)
+					if(!other_desc.alive)
 					{
 						continue;
 						
 					}
 					
-					if(thisAnimalDesc.gender != animal_desc.gender)
+					if(other_desc.gender != animal_desc.gender)
 					{
 						updateNearestMate(col);
 						num_nearby_animals[NEARBY_MATES]++;

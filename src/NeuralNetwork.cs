@@ -133,7 +133,7 @@ public class NeuralNetwork
 	private float learning_rate ;
 
 	//One generator for every network: generators made back to back would share a time seed
-	private static System.Random r = new System.Random() ;
+	private static System.Random random = new System.Random() ;
 
 
 	//Constructors
@@ -156,7 +156,7 @@ public class NeuralNetwork
 		// Values lie in [0,1), so all initial weights are non-negative.
 		for( int i = 0 ; i < length ; i++ ) 
 		{
-			generated_values[i] = (float)r.NextDouble() ;
+			generated_values[i] = (float)random.NextDouble() ;
 		}
 				
 		return generated_values ;
@@ -230,12 +230,12 @@ public class NeuralNetwork
 		return values ;
 	}
 
-	//Output defuzzification for the direction outputs
+	//Output defuzzification for the action outputs
 	public int defuzzNetworkOutput( float[] network_result )
 	{
 		int highest_ind = 0 ;
 
-		//Find and return the max direction
+		//Find and return the strongest action
 		for( int i = 0 ; i < network_result.Length ; i ++ )
 		{
 			// Ties keep the first index, and an empty result returns 0.
@@ -247,12 +247,12 @@ public class NeuralNetwork
 		return highest_ind ;
 	}
 
-	//Return INT of the direction
+	//Return the index of the chosen action
 	public int decideAction(float[] inputs)
 	{
 		float[] eval_result = evaluate(inputs) ;
-		int direction = defuzzNetworkOutput( eval_result );
-		return direction ;
+		int action = defuzzNetworkOutput( eval_result );
+		return action ;
 	}
 
 
@@ -363,8 +363,7 @@ public class NeuralNetwork
 		Console.Write( message ) ;
 		foreach( float val in layer_values )
 		{
-			float print_val = (float)val ;
-			Console.Write( print_val.ToString() + " " ) ;
+			Console.Write( val.ToString() + " " ) ;
 		}
 		Console.WriteLine() ;
 	}
@@ -374,8 +373,7 @@ public class NeuralNetwork
 		string final_message = message ;
 		foreach( float val in layer_values )
 		{
-			float print_val = (float)val ;
-			final_message += print_val.ToString() + " " ;
+			final_message += val.ToString() + " " ;
 		}
 		Debug.Log( final_message ) ;
 	}

@@ -19,16 +19,16 @@ public class WaterTrigger : MonoBehaviour {
 	{
 		if (other.tag == "animal") {
 			// Objects tagged "animal" must have an AnimalController.
-			AnimalController cac = other.GetComponent<AnimalController>();
-			cac.isDrinking = true;
+			AnimalController controller = other.GetComponent<AnimalController>();
+			controller.isDrinking = true;
 		}	
 	}
 	
 	void OnTriggerExit(Collider other)
 	{
 		if (other.tag == "animal") {
-			AnimalController cac = other.GetComponent<AnimalController>();
-			cac.isDrinking = false;
+			AnimalController controller = other.GetComponent<AnimalController>();
+			controller.isDrinking = false;
 		}		
 	}
 }

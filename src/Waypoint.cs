@@ -49,16 +49,16 @@ public class Waypoint : MonoBehaviour {
 	void OnTriggerEnter(Collider other)
 	{
 		if (other.tag == "animal") {
-			AnimalController cac = other.GetComponent<AnimalController>();
-			cac.addCloseWaypoint(id, gameObject);	
+			AnimalController controller = other.GetComponent<AnimalController>();
+			controller.addCloseWaypoint(id, gameObject);	
 		}
 	}
 	
 	void OnTriggerExit(Collider other)
 	{
 		if (other.tag == "animal") {
-			AnimalController cac = other.GetComponent<AnimalController>();
-			cac.removeCloseWaypoint(id);	
+			AnimalController controller = other.GetComponent<AnimalController>();
+			controller.removeCloseWaypoint(id);	
 		}
 	}
 	

@@ -66,9 +66,9 @@ public class foodPointCScript : MonoBehaviour {
 	float consume(float eaten){ 
 		if (!growing ) {return eaten;}
 		if (amount < eaten) {
-			float rst = amount;
+			float remaining = amount;
 			amount = 0;
-			return rst;
+			return remaining;
 		}
 		amount -= eaten;
 		return eaten;

@@ -50,9 +50,9 @@ public class waterPointCScript : MonoBehaviour {
 		float consume(float drunk){
 			if (!growing ) return drunk;
 			if (amount < drunk) {
-				float rst = amount;
+				float remaining = amount;
 				amount = 0;		
-				return rst;
+				return remaining;
 			}
 			amount -= drunk;
 			return drunk;
