@@ -51,7 +51,7 @@ public class CollisionDetection {
 		float relativeSpeed = relativeVel.magnitude;
 
 		// work out when the collider and this animal will be closest to each other
-		float timeTillCollision = (float)(-Vector3.Dot(relativePos, relativeVel) / (relativeSpeed * relativeSpeed));
+		float timeTillCollision = -Vector3.Dot(relativePos, relativeVel) / (relativeSpeed * relativeSpeed);
 
 		// find out how close the two objects should get
 		float minSeperation = distance - relativeSpeed * timeTillCollision;

@@ -173,23 +173,21 @@ public class Pathfind {
 	static WaypointRecord smallestElement()
 	{
         float smallest = open[0].estimatedTotalCost;
-		WaypointRecord s = open[0];
+		WaypointRecord smallestRecord = open[0];
 		for (int i = 1; i < open.Count; i++) {
-			WaypointRecord temp = open[i];
-			float tempF = temp.estimatedTotalCost;
-			if (tempF < smallest) {
-                smallest = tempF;
-                s = temp;
+			WaypointRecord record = open[i];
+			if (record.estimatedTotalCost < smallest) {
+                smallest = record.estimatedTotalCost;
+                smallestRecord = record;
             }
         }
-        return s;
+        return smallestRecord;
     }
 	
 	// see if a position is in the closed list
 	static WaypointRecord closedListContains(Waypoint wp)
 	{
-		WaypointRecord[] temp = closed.ToArray();
-		foreach (WaypointRecord wpr in temp) {
+		foreach (WaypointRecord wpr in closed) {
 			if (wp.getID() == wpr.waypoint.getID()) 
 				return wpr;
 		}
@@ -199,8 +197,7 @@ public class Pathfind {
 	// see if a position is in the open list
 	static WaypointRecord openListContains(Waypoint wp)
 	{
-		WaypointRecord[] temp = open.ToArray();
-		foreach (WaypointRecord wpr in temp) {
+		foreach (WaypointRecord wpr in open) {
 			if (wp.getID() == wpr.waypoint.getID()) 
 				return wpr;
 		}

@@ -103,8 +103,7 @@ public class WanderAction : Action
 					actionFlag = -1;
 					break;
 				}
-				Vector3 curVel = gameObject.rigidbody.velocity;
-				if (curVel.magnitude > maxSpeed) 
+				if (gameObject.rigidbody.velocity.magnitude > maxSpeed) 
 					{
 						actionFlag = 0;
 						break;
@@ -114,10 +113,9 @@ public class WanderAction : Action
 					break;
 				}
 			case -1:
-				Vector3 curVel2 = gameObject.rigidbody.velocity;
 					// The 0.1 threshold stops the braking force from overshooting back and forth
 					// around zero velocity.
-					if(curVel2.magnitude < 0.1f )
+					if(gameObject.rigidbody.velocity.magnitude < 0.1f )
 					{
 						fsm.sendEvent("doIdle");
 						return;
