@@ -26,14 +26,13 @@ public class AttackAction : NNAction
 
 	public override void execute()
 	{
-             float distance = 0.0f;
         if (target != null)
         {
             float speed = gameObject.rigidbody.velocity.magnitude;
             float timeToCatch;
             // An attacker too slow to cover the distance within MAX_PREDICTION leads the target by a
             // second, a faster one by its time to reach it.
-            distance = Vector3.Distance(gameObject.transform.position, target.transform.position);
+            float distance = Vector3.Distance(gameObject.transform.position, target.transform.position);
             if (speed <= distance / MAX_PREDICTION)
             {
                 timeToCatch = 1.0f;
