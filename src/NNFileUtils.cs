@@ -17,6 +17,12 @@ public static class NNFileUtils
 		return parsed ;
 	}
 
+	//Number of lines in a file body split on newlines; the empty piece after a final newline is no line
+	public static int countLines( string[] lines )
+	{
+		return lines.Length - ( lines[ lines.Length - 1 ] == string.Empty ? 1 : 0 ) ;
+	}
+
 	//Parsing a single line of data into a local float array container
 	public static float[] floatArrayFromString(string file_line, char splitter)
 	{

@@ -96,8 +96,7 @@ public static class NetworkParams
 			// line endings.
 			string[] weight_lines = all_lines.Split( new char[] {'\n'} );
 			
-			// The empty piece after a final newline is no layer; a file without one keeps its last.
-			int num_weight_layers = weight_lines.Length - ( weight_lines[ weight_lines.Length - 1 ] == string.Empty ? 1 : 0 ) ;
+			int num_weight_layers = NNFileUtils.countLines( weight_lines ) ;
 			network_params.layer_weights = new float[ num_weight_layers ][] ;
 			
 			// Read and save off each weight layer

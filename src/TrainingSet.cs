@@ -50,8 +50,8 @@ public static class TrainingSet
 			//Tokenise
 			string[] training_data_lines = all_lines.Split( new char[] { '\n' } ) ;
 			
-			//Iteration; the empty piece after a final newline is no sample
-			int num_lines = training_data_lines.Length - ( training_data_lines[ training_data_lines.Length - 1 ] == string.Empty ? 1 : 0 );
+			//Iteration
+			int num_lines = NNFileUtils.countLines( training_data_lines ) ;
 			
 			loaded_set.inputs = new float[ num_lines ][] ;
 			loaded_set.outputs = new float[ num_lines ][] ;
